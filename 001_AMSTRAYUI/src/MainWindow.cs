@@ -23,8 +23,6 @@ using System.Windows.Media.Animation;
 using System.ServiceProcess;
 using System.Drawing.Text;
 using System.Security;
-using AMSTRAY.Automation;
-using AMSTRAY.Interop;
 namespace AMSTRAYUI
 {
     /// <summary>

@@ -1,4 +1,3 @@
-using AMSTRAYUI.AMSLogging;
 using AMSTRAYUI.AMSToaster;
 using AMSTRAYUI.ViewModels;
 using Microsoft.Toolkit.Uwp.Notifications;
@@ -31,6 +30,213 @@ namespace AMSTRAYUI
     /// </summary>
     public partial class MainWindow : Window
     {
+        private static readonly log4net.ILog log = log4net.LogManager.GetLogger(typeof(MainWindow));
+
+        // The service writes its status message (JSON, named as JsonAMSParameters) to this pipe.
+        private const string AMS_ServiceToTrayUI_Pipe = "ServiceToTrayUI";
+        private const int GWL_STYLE = -16;
+        // Poll interval until the service's first message, and pause between consent requests.
+        private const int Busy_Icon_wait = 1000;
+        private const int RPC_Sleep = 1000;
+
+        [DllImport("user32.dll")]
+        private static extern int GetWindowLong(IntPtr hWnd, int nIndex);
+
+        [DllImport("user32.dll")]
+        private static extern int SetWindowLong(IntPtr hWnd, int nIndex, int dwNewLong);
+
+        private System.Windows.Forms.NotifyIcon ni;
+        private MainViewModel _mainViewModel;
+        private IntPtr _windowHandle;
+        private Thread ui_load_update;
+        private Task servicestate;
+        private ManagementEventWatcher _serviceStatusWatcher;
+        private volatile bool _isWmiMonitoringActive;
+        private string _currentServiceName;
+        private string serviceStatus;
+        private bool isApplicationLaunchingfirst = true;
+        private bool isClosingApp;
+        private readonly CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
+        private CancellationToken cancellationToken => cancellationTokenSource.Token;
+        private readonly CancellationTokenSource uiLoadCancellationTokenSource = new CancellationTokenSource();
+        private readonly CancellationTokenSource consentCancellationTokenSource = new CancellationTokenSource();
+        private bool _consentPipeAttemptLogged;
+        private bool _consentPipeTimeoutLogged;
+        private bool _amsPipeFailureLogged;
+
+        private Dictionary<TrayKey, string> valuesFromAMS = new Dictionary<TrayKey, string>();
+        private Dictionary<TrayKey, string> uiFields = new Dictionary<TrayKey, string>();
+        private volatile bool got_ams_value;
+        private volatile bool hasvalue_from_ams;
+        private Dictionary<string, string> driverInfo = new Dictionary<string, string>();
+        private Dictionary<string, string> driverfields = new Dictionary<string, string>();
+        private readonly DriverElement driverobjelement = new DriverElement();
+        private Eventlogs eventlogs;
+        private string KVMStatus = string.Empty;
+        private string kvmCurrentStatus = string.Empty;
+        private bool isKVMStartedOnce;
+        // Focusable TextBlocks of each tab, in tab order.
+        private List<List<TextBlock>> tabTextBlocks;
+        private List<Button> themeAwareButtons;
+
+        public MainWindow()
+        {
+            log4net.Config.XmlConfigurator.Configure(log4net.LogManager.GetRepository(System.Reflection.Assembly.GetEntryAssembly()));
+            log.Info("########### Starting AMS Tray UI ###########");
+            InitializeComponent();
+            Resourcesettings();
+            HideGeneralStatusIndicatorsAtStartup();
+            dataGrid.ItemsSource = Global.eventlogsCollection;
+            tabTextBlocks = rootPivot.Items.Cast<TabItem>()
+                .Select(tab => tab.Content is Grid grid ? grid.Children.OfType<TextBlock>().ToList() : new List<TextBlock>())
+                .ToList();
+
+            // The icon shows the service as stopped until its state is known.
+            ni = new System.Windows.Forms.NotifyIcon
+            {
+                Icon = Properties.Resources.appicon_stopped,
+                Text = Global.rmLookup.GetString("productname"),
+                ContextMenuStrip = new System.Windows.Forms.ContextMenuStrip()
+            };
+            ni.DoubleClick += _notifyIcon_DoubleClick;
+            ni.ContextMenuStrip.Items.Add("Open", null, OpenClicked);
+            ni.ContextMenuStrip.Items.Add("Help", null, OnHelpClicked);
+            ni.ContextMenuStrip.Items.Add("Exit", null, OnExitClicked);
+            ni.Visible = true;
+
+            CheckingserviceActivity();
+            new Thread(CustomMessageBox) { IsBackground = true }.Start();
+            Microsoft.Win32.SystemEvents.PowerModeChanged += SystemEvents_PowerModeChanged;
+            Microsoft.Win32.SystemEvents.SessionSwitch += OnSessionSwitch;
+
+            _mainViewModel = new MainViewModel();
+            DataContext = _mainViewModel;
+        }
+
+        /// <summary>
+        /// Reads the service's status message from its pipe into Global.ServiceToTrayUI; a new
+        /// message replaces valuesFromAMS. The busy icon shows until a first message has come.
+        /// </summary>
+        private void read_jsondata_fromams()
+        {
+            try
+            {
+                using (var pipeClient = new NamedPipeClientStream(".", AMS_ServiceToTrayUI_Pipe, PipeDirection.In))
+                {
+                    pipeClient.Connect(1000);
+                    _amsPipeFailureLogged = false;
+                    char[] buffer = new char[4096];
+                    using (StreamReader sr = new StreamReader(pipeClient))
+                    {
+                        int charsRead = sr.Read(buffer, 0, buffer.Length);
+                        Global.ServiceToTrayUI = new string(buffer, 0, charsRead).TrimEnd('\0');
+                    }
+                }
+                if (Global.ServiceToTrayUI != Global.StoredServiceToTrayUI)
+                {
+                    Global.StoredServiceToTrayUI = Global.ServiceToTrayUI;
+                    valuesFromAMS = getRPCValues(Global.ServiceToTrayUI);
+                    got_ams_value = true;
+                    hasvalue_from_ams = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                // Logged once per run of failures; the last values stay on screen.
+                if (!_amsPipeFailureLogged)
+                {
+                    log.Info("Could not read the service's status pipe, retrying: " + ex.Message);
+                    _amsPipeFailureLogged = true;
+                }
+            }
+
+            if (got_ams_value)
+            {
+                CollapseBusyIcon_ShowGrid();
+            }
+            else
+            {
+                showBusyIcon_CollapseGrid();
+            }
+        }
+
+        private void EnsureAutomationPropertiesForVisibleTree(DependencyObject root)
+        {
+            EnsureAutomationPropertiesForVisibleTree(root, new HashSet<string>(), new Dictionary<string, int>());
+        }
+
+        private ToolTip ApplyBagroundTooptip(string text)
+        {
+            return new ToolTip { Content = text, Background = Background, Foreground = Foreground };
+        }
+
+        /// <summary>
+        /// Applies the Windows app theme (Settings, Personalize) to the window and its buttons;
+        /// high contrast keeps the system colours.
+        /// </summary>
+        private void ApplyCurrentTheme()
+        {
+            bool dark = false;
+            if (!SystemParameters.HighContrast)
+            {
+                using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Themes\Personalize"))
+                {
+                    dark = key?.GetValue("AppsUseLightTheme") is int useLightTheme && useLightTheme == 0;
+                }
+            }
+            Background = dark ? new SolidColorBrush(System.Windows.Media.Color.FromRgb(0x20, 0x20, 0x20)) : System.Windows.SystemColors.WindowBrush;
+            Foreground = dark ? System.Windows.Media.Brushes.White : System.Windows.SystemColors.WindowTextBrush;
+
+            if (themeAwareButtons == null)
+            {
+                var buttons = new List<Button>();
+                FindButtons(this, buttons);
+                if (!IsLoaded)
+                {
+                    // The tree is not complete yet: apply without caching.
+                    ApplyButtonTheme(buttons, dark);
+                    return;
+                }
+                themeAwareButtons = buttons;
+            }
+            ApplyButtonTheme(themeAwareButtons, dark);
+        }
+
+        private void ApplyButtonTheme(List<Button> buttons, bool dark)
+        {
+            foreach (Button button in buttons)
+            {
+                if (dark)
+                {
+                    button.Background = new SolidColorBrush(System.Windows.Media.Color.FromRgb(0x3A, 0x3A, 0x3A));
+                    button.Foreground = System.Windows.Media.Brushes.White;
+                }
+                else
+                {
+                    button.ClearValue(BackgroundProperty);
+                    button.ClearValue(ForegroundProperty);
+                }
+            }
+        }
+
+        private static void FindButtons(DependencyObject parent, List<Button> buttons)
+        {
+            for (int index = 0; index < VisualTreeHelper.GetChildrenCount(parent); index++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(parent, index);
+                if (child is Button button)
+                {
+                    buttons.Add(button);
+                }
+                FindButtons(child, buttons);
+            }
+        }
+
+        private void InvalidateThemeAwareButtonsCache()
+        {
+            themeAwareButtons = null;
+        }
+
         /// <summary>
         /// Walks the visual tree depth first and gives every FrameworkElement a unique AutomationId
         /// and a non-empty Name. Elements met earlier keep their ids and later duplicates are
@@ -326,7 +532,7 @@ namespace AMSTRAYUI
                             // each other with only the connect timeout between them.
                             pipeClient.Connect(5000);
                         }
-                        catch (TimeoutException)
+                        catch (System.TimeoutException)
                         {
                             if (!_consentPipeTimeoutLogged)
                             {
@@ -849,6 +1055,7 @@ namespace AMSTRAYUI
         private void MainWindow_SourceInitialized(object sender, EventArgs e)
         {
             _windowHandle = new WindowInteropHelper(this).Handle;
+            DisableMaximizeButton();
             ApplyCurrentTheme();
         }
         #endregion

@@ -4,6 +4,7 @@ namespace AMSSWUpgrade
     {
         static int Main(string[] args)
         {
+            Log.InitializeLog();
             Log.Info("Total Arguements "+ args.Length.ToString());
             if (args.Length == 0)
             {

@@ -1,0 +1,15 @@
+using System;
+
+namespace AMSTRAYUI.ViewModels
+{
+    /// <summary>
+    /// DataContext of the main window; disposed when the tray exits.
+    /// </summary>
+    public class MainViewModel : IDisposable
+    {
+        public void Dispose()
+        {
+            GC.SuppressFinalize(this);
+        }
+    }
+}
