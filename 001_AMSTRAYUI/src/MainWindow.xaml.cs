@@ -187,23 +187,17 @@ namespace AMSTRAYUI
             Background = dark ? new SolidColorBrush(System.Windows.Media.Color.FromRgb(0x20, 0x20, 0x20)) : System.Windows.SystemColors.WindowBrush;
             Foreground = dark ? System.Windows.Media.Brushes.White : System.Windows.SystemColors.WindowTextBrush;
 
-            if (themeAwareButtons == null)
+            List<Button> buttons = themeAwareButtons;
+            if (buttons == null)
             {
-                var buttons = new List<Button>();
+                buttons = new List<Button>();
                 FindButtons(this, buttons);
-                if (!IsLoaded)
+                // Cached only once the tree is complete.
+                if (IsLoaded)
                 {
-                    // The tree is not complete yet: apply without caching.
-                    ApplyButtonTheme(buttons, dark);
-                    return;
+                    themeAwareButtons = buttons;
                 }
-                themeAwareButtons = buttons;
             }
-            ApplyButtonTheme(themeAwareButtons, dark);
-        }
-
-        private void ApplyButtonTheme(List<Button> buttons, bool dark)
-        {
             foreach (Button button in buttons)
             {
                 if (dark)

@@ -7,9 +7,9 @@ namespace AMSTRAYUI.ViewModels
     /// </summary>
     public class MainViewModel : IDisposable
     {
+        // The view model holds no resources yet.
         public void Dispose()
         {
-            GC.SuppressFinalize(this);
         }
     }
 }
