@@ -214,13 +214,16 @@ namespace AMSTRAYUI
             Display_abouttab_elements();
 
             // The first refresh above runs synchronously before the window is shown. After that,
-            // this thread keeps refreshing it. Because the thread is a background thread, it does
-            // not keep the process alive.
-            ui_load_update = new Thread(new ThreadStart(load_window_open))
+            // one thread, started on the first open and kept for every later one, keeps refreshing
+            // it. Because the thread is a background thread, it does not keep the process alive.
+            if (ui_load_update == null || !ui_load_update.IsAlive)
             {
-                IsBackground = true
-            };
-            ui_load_update.Start();
+                ui_load_update = new Thread(new ThreadStart(load_window_open))
+                {
+                    IsBackground = true
+                };
+                ui_load_update.Start();
+            }
 
             Focus();
             // ShowDialog blocks the calling code until the window is closed or hidden.
@@ -397,7 +400,7 @@ namespace AMSTRAYUI
             try
             {
                 // Unless the app is exiting, closing only hides the window to the tray. Clearing
-                // Windowloaded pauses the polling loop until the window is loaded again.
+                // Windowloaded pauses the polling loop until the window is shown again.
                 if (!isClosingApp)
                 {
                     e.Cancel = true;
@@ -481,13 +484,15 @@ namespace AMSTRAYUI
         }
 
         /// <summary>
-        /// The window is hidden and shown again instead of being recreated, so the theme and
-        /// automation properties must be reapplied each time it becomes visible.
+        /// The window is hidden and shown again instead of being recreated, and Loaded is raised
+        /// only on the first show, so polling is resumed and the theme and automation properties
+        /// are reapplied each time it becomes visible.
         /// </summary>
         private void MainWindow_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (IsVisible)
             {
+                Global.Windowloaded = true;
                 // Invalidate icon cache so fresh icons are applied for the correct theme.
                 InvalidateThemeAwareButtonsCache();
                 // Defer both calls to the Loaded priority so the theme is applied once the window has loaded.
