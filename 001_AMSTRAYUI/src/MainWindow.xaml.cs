@@ -508,114 +508,123 @@ namespace AMSTRAYUI
                 CancellationToken consentToken = consentCancellationTokenSource.Token;
                 while (!consentToken.IsCancellationRequested)
                 {
-                    using (var pipeClient = new NamedPipeClientStream(".", "userconsentfeature", PipeDirection.InOut))
+                    try
                     {
-                        // These two flags log the connect attempt and the timeout once per run of
-                        // failures rather than on every retry. They are reset after a successful
-                        // connect.
-                        if (!_consentPipeAttemptLogged)
+                        using (var pipeClient = new NamedPipeClientStream(".", "userconsentfeature", PipeDirection.InOut))
                         {
-                            log.Info("Attempting to connect to pipe of the consent box...");
-                            _consentPipeAttemptLogged = true;
-                        }
-
-                        try
-                        {
-                            // Blocks for at most 5000 ms. On timeout, continue jumps straight to
-                            // the loop test and skips the RPC_Sleep wait below, so retries follow
-                            // each other with only the connect timeout between them.
-                            pipeClient.Connect(5000);
-                        }
-                        catch (System.TimeoutException)
-                        {
-                            if (!_consentPipeTimeoutLogged)
+                            // These two flags log the connect attempt and the timeout once per run of
+                            // failures rather than on every retry. They are reset after a successful
+                            // connect.
+                            if (!_consentPipeAttemptLogged)
                             {
-                                log.Info("Consent pipe connect timed out, retrying...");
-                                _consentPipeTimeoutLogged = true;
+                                log.Info("Attempting to connect to pipe of the consent box...");
+                                _consentPipeAttemptLogged = true;
                             }
-                            continue;
-                        }
 
-                        _consentPipeAttemptLogged = false;
-                        _consentPipeTimeoutLogged = false;
-
-                        // Cancellation may arrive while Connect is blocked, so it is checked again
-                        // before reading.
-                        if (consentToken.IsCancellationRequested)
-                        {
-                            break;
-                        }
-
-                        log.Info("Connected to pipe of the consent box communication..");
-                        string notification = "no";
-                        int timeoutValue = 0;
-                        // A single Read of at most 512 chars is taken as the whole message.
-                        // Trailing NULs are trimmed, which covers a server that pads a fixed-size
-                        // buffer.
-                        char[] buffer = new char[512];
-                        using (StreamReader sr = new StreamReader(pipeClient))
-                        {
-                            int bytesRead = sr.Read(buffer, 0, buffer.Length);
-                            string serverMessage = new string(buffer, 0, bytesRead).TrimEnd('\0');
-
-                            log.Info($"Received message from server: {serverMessage}");
-
-                            // Split the incoming message into three parts by newline character
-                            var messages = serverMessage.Split(new[] { '\n' }, StringSplitOptions.None);
-
-                            // Ensure exactly three values are parsed
-                            if (messages.Length == 3)
+                            try
                             {
-                                notification = messages[0];
-
-                                if (!int.TryParse(messages[1], out int operationType))
+                                // Blocks for at most 5000 ms. On timeout, continue jumps straight to
+                                // the loop test and skips the RPC_Sleep wait below, so retries follow
+                                // each other with only the connect timeout between them.
+                                pipeClient.Connect(5000);
+                            }
+                            catch (System.TimeoutException)
+                            {
+                                if (!_consentPipeTimeoutLogged)
                                 {
-                                    log.Warn($"Consent pipe: could not parse type token '{messages[1]}', skipping message.");
-                                    // A malformed token discards the whole request. The continue
-                                    // also skips the RPC_Sleep wait, so the next connect starts at
-                                    // once.
-                                    continue;
+                                    log.Info("Consent pipe connect timed out, retrying...");
+                                    _consentPipeTimeoutLogged = true;
                                 }
-
-                                if (!int.TryParse(messages[2], out timeoutValue))
-                                {
-                                    log.Warn($"Consent pipe: could not parse timeout token '{messages[2]}', skipping message.");
-                                    continue;
-                                }
-
-                                // Log the parsed values
-                                log.Info($"Value received from namedpipe is: {notification}");
-                                log.Info($"Type of operation is: {operationType}");
-                                log.Info($"Timeout given by mpm is: {timeoutValue}");
+                                continue;
                             }
-                            else
+
+                            _consentPipeAttemptLogged = false;
+                            _consentPipeTimeoutLogged = false;
+
+                            // Cancellation may arrive while Connect is blocked, so it is checked again
+                            // before reading.
+                            if (consentToken.IsCancellationRequested)
                             {
-                                log.Info($"Did not receive 3 values named pipe");
+                                break;
                             }
-                            // Only the exact lowercase "yes" shows the prompt. Any other first
-                            // line is logged and dropped without a reply.
-                            if (notification == "yes")
-                            {
-                                // Show the custom message box and get user input
-                                string resStr = msgbox_custom(timeoutValue);
 
-                                // Send the user input back to the pipe server
-                                using (StreamWriter writer = new StreamWriter(pipeClient))
+                            log.Info("Connected to pipe of the consent box communication..");
+                            string notification = "no";
+                            int timeoutValue = 0;
+                            // A single Read of at most 512 chars is taken as the whole message.
+                            // Trailing NULs are trimmed, which covers a server that pads a fixed-size
+                            // buffer.
+                            char[] buffer = new char[512];
+                            using (StreamReader sr = new StreamReader(pipeClient))
+                            {
+                                int bytesRead = sr.Read(buffer, 0, buffer.Length);
+                                string serverMessage = new string(buffer, 0, bytesRead).TrimEnd('\0');
+
+                                log.Info($"Received message from server: {serverMessage}");
+
+                                // Split the incoming message into three parts by newline character
+                                var messages = serverMessage.Split(new[] { '\n' }, StringSplitOptions.None);
+
+                                // Ensure exactly three values are parsed
+                                if (messages.Length == 3)
                                 {
-                                    writer.WriteLine(resStr);
-                                    writer.Flush();
-                                    log.Info("Sent user input to service using namedpipe is: " + resStr);
+                                    notification = messages[0];
+
+                                    if (!int.TryParse(messages[1], out int operationType))
+                                    {
+                                        log.Warn($"Consent pipe: could not parse type token '{messages[1]}', skipping message.");
+                                        // A malformed token discards the whole request. The continue
+                                        // also skips the RPC_Sleep wait, so the next connect starts at
+                                        // once.
+                                        continue;
+                                    }
+
+                                    if (!int.TryParse(messages[2], out timeoutValue))
+                                    {
+                                        log.Warn($"Consent pipe: could not parse timeout token '{messages[2]}', skipping message.");
+                                        continue;
+                                    }
+
+                                    // Log the parsed values
+                                    log.Info($"Value received from namedpipe is: {notification}");
+                                    log.Info($"Type of operation is: {operationType}");
+                                    log.Info($"Timeout given by mpm is: {timeoutValue}");
+                                }
+                                else
+                                {
+                                    log.Info($"Did not receive 3 values named pipe");
+                                }
+                                // Only the exact lowercase "yes" shows the prompt. Any other first
+                                // line is logged and dropped without a reply.
+                                if (notification == "yes")
+                                {
+                                    // Show the custom message box and get user input
+                                    string resStr = msgbox_custom(timeoutValue);
+
+                                    // Send the user input back to the pipe server
+                                    using (StreamWriter writer = new StreamWriter(pipeClient))
+                                    {
+                                        writer.WriteLine(resStr);
+                                        writer.Flush();
+                                        log.Info("Sent user input to service using namedpipe is: " + resStr);
+                                    }
                                 }
                             }
-                        }
-                        // Check if successfully connected to the pipe
-                        if (!pipeClient.IsConnected)
-                        {
-                            log.Info("Failed to connect to pipe.");
-                        }
+                            // Check if successfully connected to the pipe
+                            if (!pipeClient.IsConnected)
+                            {
+                                log.Info("Failed to connect to pipe.");
+                            }
 
-                        // Close the pipe
-                        pipeClient.Close();
+                            // Close the pipe
+                            pipeClient.Close();
+                        }
+                    }
+                    catch (IOException ex)
+                    {
+                        // A pipe that breaks or fails to connect ends only this request; the loop goes on
+                        // and answers the next one.
+                        log.Info("Consent pipe error : " + ex.Message);
                     }
 
                     // Waits RPC_Sleep between requests but wakes early on cancellation, so

@@ -41,6 +41,13 @@ namespace AMSSWUpgrade
                    Directory.CreateDirectory(FilePath);
                 }
 
+                //Release the listener of an earlier initialization
+                if (LogListener != null)
+                {
+                    System.Diagnostics.Trace.Listeners.Remove(LogListener);
+                    LogListener.Dispose();
+                }
+
                 //Create a new file for debug log
                 LogListener = new System.Diagnostics.TextWriterTraceListener(System.IO.Path.Combine(FilePath, FileName + ".log"));
 
@@ -50,7 +57,9 @@ namespace AMSSWUpgrade
             }
             catch (Exception e)
             {
-                WriteExceptionLog("Exception :" + e.Message);
+                //The log itself failed, so only the console can tell
+                ConsoleWriteLine("Exception :" + e.Message);
+                success = false;
              }
             return success;
         }

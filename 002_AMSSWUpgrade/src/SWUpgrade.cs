@@ -49,7 +49,8 @@ namespace AMSSWUpgrade
             Log.Info("Installing the CA certificate into the Trusted Root Certificate store ...");
             certificateStore.Add(x509Certificate2);
             Log.Info("Done! The CA certificate was successfully added to store.");
-            Console.Read();
+            // Only a run at an interactive desktop pauses; one that the service starts goes on.
+            if (Environment.UserInteractive) Console.Read();
             certificateStore.Close();
         }
 
@@ -75,7 +76,8 @@ namespace AMSSWUpgrade
             Log.Info("Installing the CA certificate into the Trusted Publisher...");
             certificateStore.Add(x509Certificate2);
             Log.Info("Done! The CA certificate was successfully added to store.");
-            Console.Read();
+            // Only a run at an interactive desktop pauses; one that the service starts goes on.
+            if (Environment.UserInteractive) Console.Read();
             certificateStore.Close();
         }
 
@@ -199,8 +201,10 @@ namespace AMSSWUpgrade
                         }
 
                         Log.Info("updating " + infFile + " started");
-                        Runningcommand(infFile);
-                        Log.Info("Software upgrade completed");
+                        if (Runningcommand(infFile))
+                        {
+                            Log.Info("Software upgrade completed");
+                        }
                         break;
 
                     }
@@ -247,10 +251,11 @@ namespace AMSSWUpgrade
         }
 
 
-        private void Runningcommand(string file)
+        private bool Runningcommand(string file)
         {
             try
             {
+                int exitCode;
                 if (!(new WindowsPrincipal(WindowsIdentity.GetCurrent()).IsInRole(WindowsBuiltInRole.Administrator)))
                 {
                     try
@@ -263,6 +268,7 @@ namespace AMSSWUpgrade
                         using (Process process = Process.Start(processStartInfo))
                         {
                             process.WaitForExit();
+                            exitCode = process.ExitCode;
                             process.Dispose();
                         }
                     }
@@ -270,6 +276,7 @@ namespace AMSSWUpgrade
                     {
                         Log.WriteExceptionLog("Exception :" + ex.Message);
                         Log.Info("Software upgrade cancelled");
+                        return false;
                     }
                 }
                 else
@@ -289,14 +296,23 @@ namespace AMSSWUpgrade
                     };
                     process.Start(); 
                     process.WaitForExit();
+                    exitCode = process.ExitCode;
                     process.Dispose();
                 }
+                // PnPutil exits with 0, or 3010 when a restart completes the install.
+                if (exitCode != 0 && exitCode != 3010)
+                {
+                    Log.Info("Driver installation failed with exit code " + exitCode);
+                    return false;
+                }
                 Log.Info("Driver has been installed");
+                return true;
 
             }
             catch (Exception ex)
             {
                 Log.WriteExceptionLog("Exception :" + ex.Message);
+                return false;
             }
         }
     }

@@ -10,7 +10,7 @@ using Xunit;
 namespace AMSSWUpgrade.Tests;
 
 /// <summary>
-/// Starts the built upgrader under mono the way the service does (URL argument, stdin closed),
+/// Starts the built upgrader under mono the way the service does (URL argument, stdin open, nobody typing),
 /// with the PnPutil stand-in first on PATH. One class, so the runs share the log one at a time.
 /// </summary>
 public class SWUpgradeTests : IDisposable
@@ -65,19 +65,23 @@ public class SWUpgradeTests : IDisposable
     (int exitCode, string log) RunUpgrader(params string[] args)
     {
         long start = File.Exists(LogFile) ? new FileInfo(LogFile).Length : 0;
-        var info = new ProcessStartInfo("mono") { RedirectStandardInput = true, UseShellExecute = false };
+        using var process = StartUpgrader(args);
+        Assert.True(process.WaitForExit(60000), "the upgrader did not finish");
+        using var reader = new FileStream(LogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+        reader.Seek(start, SeekOrigin.Begin);
+        return (process.ExitCode, new StreamReader(reader).ReadToEnd());
+    }
+
+    Process StartUpgrader(params string[] args)
+    {
+        var info = new ProcessStartInfo("mono") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
         info.ArgumentList.Add(Metadata("UpgraderExe"));
         foreach (var arg in args)
             info.ArgumentList.Add(arg);
         info.Environment["PATH"] = Path.GetFullPath(Metadata("StubsDir")) + ":" + Environment.GetEnvironmentVariable("PATH");
         info.Environment["MONO_IOMAP"] = "all";
         info.Environment["PNPUTIL_DRIVER_STORE"] = driverStore;
-        using var process = Process.Start(info)!;
-        process.StandardInput.Close();
-        Assert.True(process.WaitForExit(60000), "the upgrader did not finish");
-        using var reader = new FileStream(LogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-        reader.Seek(start, SeekOrigin.Begin);
-        return (process.ExitCode, new StreamReader(reader).ReadToEnd());
+        return Process.Start(info)!;
     }
 
     string ServeCapsule(string name, bool withInf = true, bool withCer = true)
@@ -158,5 +162,29 @@ public class SWUpgradeTests : IDisposable
         Assert.DoesNotContain("trusted zone", noInf);
 
         Assert.False(DriverInstalled);
+    }
+
+    [Fact]
+    public void LogFolderCannotBeMade_ReportsOnConsoleAndFinishes()
+    {
+        // A file where the log's folder belongs makes every initialization of the log fail.
+        string folder = Path.GetDirectoryName(Path.GetDirectoryName(LogFile))!, aside = folder + "-aside";
+        bool existed = Directory.Exists(folder);
+        if (existed)
+            Directory.Move(folder, aside);
+        try
+        {
+            File.WriteAllText(folder, "");
+            using var process = StartUpgrader();
+            Assert.True(process.WaitForExit(60000), "the upgrader did not finish");
+            Assert.Equal(0, process.ExitCode);
+            Assert.Contains("Exception :", process.StandardOutput.ReadToEnd());
+        }
+        finally
+        {
+            File.Delete(folder);
+            if (existed)
+                Directory.Move(aside, folder);
+        }
     }
 }
