@@ -1,10 +1,8 @@
 using System;
 using System.Threading;
-using System.Runtime.CompilerServices;
 using System.Globalization;
 using System.Reflection;
 using System.IO;
-using System.Security.Principal;
 
 
 namespace AMSSWUpgrade

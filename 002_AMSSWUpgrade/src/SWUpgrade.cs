@@ -1,15 +1,11 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Principal;
 using System.IO.Compression;
 using System.Net;
-using System.Net.Security;
 using System.Diagnostics;
-using System.Reflection.Emit;
 using System.IO.Pipes;
 
 namespace AMSSWUpgrade
