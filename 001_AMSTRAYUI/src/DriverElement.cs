@@ -5,8 +5,8 @@ namespace AMSTRAYUI
     /// </summary>
     public class DriverElement
     {
-        public string AMSMaailboxDrv { get; set; }
-        public string AMSMaailboxDrvVersion { get; set; }
+        public string AMSMailboxDrv { get; set; }
+        public string AMSMailboxDrvVersion { get; set; }
         public string BIOSdrv { get; set; }
         public string BIOSdrvVersion { get; set; }
         public string AMDpspdrv { get; set; }

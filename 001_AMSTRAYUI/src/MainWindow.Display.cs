@@ -289,13 +289,13 @@ namespace AMSTRAYUI
                 {
                     // A missing key shows an empty string rather than throwing a
                     // KeyNotFoundException.
-                    txtamsdriverversion.Text = driverInfo.ContainsKey("AMSMaailboxDrvVersion") ? driverInfo["AMSMaailboxDrvVersion"] : string.Empty;
+                    txtamsdriverversion.Text = driverInfo.ContainsKey("AMSMailboxDrvVersion") ? driverInfo["AMSMailboxDrvVersion"] : string.Empty;
                     txtlblsysbiosdrvversion.Text = driverInfo.ContainsKey("BIOSdrvVersion") ? driverInfo["BIOSdrvVersion"] : string.Empty;
                     txtpspdrvversion.Text = driverInfo.ContainsKey("AMDpspdrvVersion") ? driverInfo["AMDpspdrvVersion"] : string.Empty;
                     txtwlandrvversion.Text = driverInfo.ContainsKey("WLANdrvVersion") ? driverInfo["WLANdrvVersion"] : string.Empty;
                     txtgraphicsdrvversion.Text = driverInfo.ContainsKey("LANLETRAGraphicsdrvVersion") ? driverInfo["LANLETRAGraphicsdrvVersion"] : string.Empty;
                     txts0i3driverversion.Text = driverInfo.ContainsKey("S0i3version") ? driverInfo["S0i3version"] : string.Empty;
-                    txtamsdrivername.Text = driverInfo.ContainsKey("AMSMaailboxDrv") ? driverInfo["AMSMaailboxDrv"] : string.Empty;
+                    txtamsdrivername.Text = driverInfo.ContainsKey("AMSMailboxDrv") ? driverInfo["AMSMailboxDrv"] : string.Empty;
                     txtlsysbiosdrvname.Text = driverInfo.ContainsKey("BIOSdrv") ? driverInfo["BIOSdrv"] : string.Empty;
                     txtpspdrvname.Text = driverInfo.ContainsKey("AMDpspdrv") ? driverInfo["AMDpspdrv"] : string.Empty;
                     txtwlandrvname.Text = driverInfo.ContainsKey("WLANdrv") ? driverInfo["WLANdrv"] : string.Empty;
@@ -542,13 +542,13 @@ namespace AMSTRAYUI
         {
             // The tooltip is chosen by comparing the displayed text with "ON", so it always
             // describes what is currently on screen.
-            ToolTip tooltip = ApplyBagroundTooptip(txtmanageabilitystatus.Text == "ON" ? Global.rmLookup.GetString("manageabilitystatusON") : Global.rmLookup.GetString("manageabilitystatusOFF"));
+            ToolTip tooltip = ApplyBackgroundTooltip(txtmanageabilitystatus.Text == "ON" ? Global.rmLookup.GetString("manageabilitystatusON") : Global.rmLookup.GetString("manageabilitystatusOFF"));
             lblmanageabilitystatus.ToolTip = tooltip;
         }
 
         private void txtmanageabilitystatus_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(txtmanageabilitystatus.Text == "ON" ? Global.rmLookup.GetString("manageabilitystatusON") : Global.rmLookup.GetString("manageabilitystatusOFF"));
+            ToolTip tooltip = ApplyBackgroundTooltip(txtmanageabilitystatus.Text == "ON" ? Global.rmLookup.GetString("manageabilitystatusON") : Global.rmLookup.GetString("manageabilitystatusOFF"));
             txtmanageabilitystatus.ToolTip = tooltip;
         }
 
@@ -556,9 +556,9 @@ namespace AMSTRAYUI
         {
             // Both icons get the tooltip because only one of them is visible at a time, and the
             // handler cannot tell which one it is.
-            ToolTip tooltip1 = ApplyBagroundTooptip(txtmanageabilitystatus.Text == "ON" ? Global.rmLookup.GetString("manageabilitystatusON") : Global.rmLookup.GetString("manageabilitystatusOFF"));
+            ToolTip tooltip1 = ApplyBackgroundTooltip(txtmanageabilitystatus.Text == "ON" ? Global.rmLookup.GetString("manageabilitystatusON") : Global.rmLookup.GetString("manageabilitystatusOFF"));
             IconManageabilityStatusDone.ToolTip = tooltip1;
-            ToolTip tooltip2 = ApplyBagroundTooptip(txtmanageabilitystatus.Text == "ON" ? Global.rmLookup.GetString("manageabilitystatusON") : Global.rmLookup.GetString("manageabilitystatusOFF"));
+            ToolTip tooltip2 = ApplyBackgroundTooltip(txtmanageabilitystatus.Text == "ON" ? Global.rmLookup.GetString("manageabilitystatusON") : Global.rmLookup.GetString("manageabilitystatusOFF"));
             IconManageabilityStatusClose.ToolTip = tooltip2;
         }
 
@@ -566,57 +566,57 @@ namespace AMSTRAYUI
         {
             // The tooltip is rebuilt on every hover so it shows the current value appended to the
             // localized label.
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_lblProvisionedPort") + txtProvisionedPort.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_lblProvisionedPort") + txtProvisionedPort.Text);
             lblProvisionedPort.ToolTip = tooltip;
         }
 
         private void txtProvisionedPort_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_lblProvisionedPort") + txtProvisionedPort.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_lblProvisionedPort") + txtProvisionedPort.Text);
             txtProvisionedPort.ToolTip = tooltip;
         }
 
         private void lblprovisionedStatus_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(txtprovisionedstatus.Text == "Completed" ? Global.rmLookup.GetString("iconprovisionedstatusProvisioned") : Global.rmLookup.GetString("iconprovisionedstatusNotProvisioned"));
+            ToolTip tooltip = ApplyBackgroundTooltip(txtprovisionedstatus.Text == "Completed" ? Global.rmLookup.GetString("iconprovisionedstatusProvisioned") : Global.rmLookup.GetString("iconprovisionedstatusNotProvisioned"));
             lblprovisionedStatus.ToolTip = tooltip;
         }
 
         private void iconprovisionedstatus_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip1 = ApplyBagroundTooptip(txtprovisionedstatus.Text == "Completed" ? Global.rmLookup.GetString("iconprovisionedstatusProvisioned") : Global.rmLookup.GetString("iconprovisionedstatusNotProvisioned"));
+            ToolTip tooltip1 = ApplyBackgroundTooltip(txtprovisionedstatus.Text == "Completed" ? Global.rmLookup.GetString("iconprovisionedstatusProvisioned") : Global.rmLookup.GetString("iconprovisionedstatusNotProvisioned"));
             IconProvisionStatusDone.ToolTip = tooltip1;
-            ToolTip tooltip2 = ApplyBagroundTooptip(txtprovisionedstatus.Text == "Completed" ? Global.rmLookup.GetString("iconprovisionedstatusProvisioned") : Global.rmLookup.GetString("iconprovisionedstatusNotProvisioned"));
+            ToolTip tooltip2 = ApplyBackgroundTooltip(txtprovisionedstatus.Text == "Completed" ? Global.rmLookup.GetString("iconprovisionedstatusProvisioned") : Global.rmLookup.GetString("iconprovisionedstatusNotProvisioned"));
             IconProvisionStatusClose.ToolTip = tooltip2;
         }
 
         private void txtprovisionedstatus_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(txtprovisionedstatus.Text == "Completed" ? Global.rmLookup.GetString("iconprovisionedstatusProvisioned") : Global.rmLookup.GetString("iconprovisionedstatusNotProvisioned"));
+            ToolTip tooltip = ApplyBackgroundTooltip(txtprovisionedstatus.Text == "Completed" ? Global.rmLookup.GetString("iconprovisionedstatusProvisioned") : Global.rmLookup.GetString("iconprovisionedstatusNotProvisioned"));
             txtprovisionedstatus.ToolTip = tooltip;
         }
 
         private void lblaimtversion_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_aimtversion") + txtaimtversion.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_aimtversion") + txtaimtversion.Text);
             lblaimtversion.ToolTip = tooltip;
         }
 
         private void txtaimtversion_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_aimtversion") + txtaimtversion.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_aimtversion") + txtaimtversion.Text);
             txtaimtversion.ToolTip = tooltip;
         }
 
         private void lblamsversion_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_amsversion") + txtamsversion.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_amsversion") + txtamsversion.Text);
             lblamsversion.ToolTip = tooltip;
         }
 
         private void txtamsversion_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_amsversion") + txtamsversion.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_amsversion") + txtamsversion.Text);
             txtamsversion.ToolTip = tooltip;
         }
 
@@ -624,159 +624,159 @@ namespace AMSTRAYUI
         {
             // The KVM tooltips read the KVMStatus field rather than the text box, using the same
             // "YES" rule as setKVMStatus.
-            ToolTip tooltip = ApplyBagroundTooptip(KVMStatus == "YES" ? Global.rmLookup.GetString("iconkvmstatusActive") : Global.rmLookup.GetString("iconkvmstatusNotActive"));
+            ToolTip tooltip = ApplyBackgroundTooltip(KVMStatus == "YES" ? Global.rmLookup.GetString("iconkvmstatusActive") : Global.rmLookup.GetString("iconkvmstatusNotActive"));
             lblkvmsession.ToolTip = tooltip;
         }
 
         private void iconkvmstatus_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip1 = ApplyBagroundTooptip(KVMStatus == "YES" ? Global.rmLookup.GetString("iconkvmstatusActive") : Global.rmLookup.GetString("iconkvmstatusNotActive"));
+            ToolTip tooltip1 = ApplyBackgroundTooltip(KVMStatus == "YES" ? Global.rmLookup.GetString("iconkvmstatusActive") : Global.rmLookup.GetString("iconkvmstatusNotActive"));
             IconKVMStatusClose.ToolTip = tooltip1;
-            ToolTip tooltip2 = ApplyBagroundTooptip(KVMStatus == "YES" ? Global.rmLookup.GetString("iconkvmstatusActive") : Global.rmLookup.GetString("iconkvmstatusNotActive"));
+            ToolTip tooltip2 = ApplyBackgroundTooltip(KVMStatus == "YES" ? Global.rmLookup.GetString("iconkvmstatusActive") : Global.rmLookup.GetString("iconkvmstatusNotActive"));
             IconKVMStatusDone.ToolTip = tooltip2;
         }
 
         private void txtkvmstatus_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(KVMStatus == "YES" ? Global.rmLookup.GetString("iconkvmstatusActive") : Global.rmLookup.GetString("iconkvmstatusNotActive"));
+            ToolTip tooltip = ApplyBackgroundTooltip(KVMStatus == "YES" ? Global.rmLookup.GetString("iconkvmstatusActive") : Global.rmLookup.GetString("iconkvmstatusNotActive"));
             txtkvmstatus.ToolTip = tooltip;
         }
 
         private void lblamsdriverversion_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_lblamsdriverversion") + txtamsdriverversion.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_lblamsdriverversion") + txtamsdriverversion.Text);
             lblamsdriverversion.ToolTip = tooltip;
         }
 
         private void txtamsdriverversion_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_lblamsdriverversion") + txtamsdriverversion.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_lblamsdriverversion") + txtamsdriverversion.Text);
             txtamsdriverversion.ToolTip = tooltip;
         }
 
         private void lbls0i3driverversion_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_lbls0i3driverversion") + txts0i3driverversion.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_lbls0i3driverversion") + txts0i3driverversion.Text);
             lbls0i3driverversion.ToolTip = tooltip;
         }
 
         private void txts0i3driverversion_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_lbls0i3driverversion") + txts0i3driverversion.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_lbls0i3driverversion") + txts0i3driverversion.Text);
             txts0i3driverversion.ToolTip = tooltip;
         }
 
         private void lbmpmversion_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_lblmpmversion") + txtmpmversion.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_lblmpmversion") + txtmpmversion.Text);
             lbmpmversion.ToolTip = tooltip;
         }
 
         private void txtmpmversion_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_lblmpmversion") + txtmpmversion.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_lblmpmversion") + txtmpmversion.Text);
             txtmpmversion.ToolTip = tooltip;
         }
 
         private void lblsysbiosdrvversion_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_lblsysbiosdrvversion") + txtlblsysbiosdrvversion.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_lblsysbiosdrvversion") + txtlblsysbiosdrvversion.Text);
             lblsysbiosdrvversion.ToolTip = tooltip;
         }
 
         private void txtsysbiosdrvversion_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_lblsysbiosdrvversion") + txtlblsysbiosdrvversion.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_lblsysbiosdrvversion") + txtlblsysbiosdrvversion.Text);
             txtlblsysbiosdrvversion.ToolTip = tooltip;
         }
 
         private void lblpspdrvversion_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_lblpspdrvversion") + txtpspdrvversion.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_lblpspdrvversion") + txtpspdrvversion.Text);
             lblpspdrvversion.ToolTip = tooltip;
         }
 
         private void txtpspdrvversion_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_lblpspdrvversion") + txtpspdrvversion.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_lblpspdrvversion") + txtpspdrvversion.Text);
             txtpspdrvversion.ToolTip = tooltip;
         }
 
         private void lblgraphicsdrvversion_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_lblgraphicsdrvversion") + txtgraphicsdrvversion.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_lblgraphicsdrvversion") + txtgraphicsdrvversion.Text);
             lblgraphicsdrvversion.ToolTip = tooltip;
         }
 
         private void txtgraphicsdrvversion_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_lblgraphicsdrvversion") + txtgraphicsdrvversion.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_lblgraphicsdrvversion") + txtgraphicsdrvversion.Text);
             txtgraphicsdrvversion.ToolTip = tooltip;
         }
 
         private void lblwlandrvversion_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_lblwlandrvversion") + txtwlandrvversion.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_lblwlandrvversion") + txtwlandrvversion.Text);
             lblwlandrvversion.ToolTip = tooltip;
         }
 
         private void txtwlandrvversion_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_lblwlandrvversion") + txtwlandrvversion.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_lblwlandrvversion") + txtwlandrvversion.Text);
             txtwlandrvversion.ToolTip = tooltip;
         }
 
         private void lblipaddress_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_lblipaddress") + txtipaddress.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_lblipaddress") + txtipaddress.Text);
             lblipaddress.ToolTip = tooltip;
         }
 
         private void txtipaddress_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_lblipaddress") + txtipaddress.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_lblipaddress") + txtipaddress.Text);
             txtipaddress.ToolTip = tooltip;
         }
 
         private void lblsubnetmask_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_lblsubnetmask") + txtsubnetmask.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_lblsubnetmask") + txtsubnetmask.Text);
             lblsubnetmask.ToolTip = tooltip;
         }
 
         private void txtsubnetmask_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_lblsubnetmask") + txtsubnetmask.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_lblsubnetmask") + txtsubnetmask.Text);
             txtsubnetmask.ToolTip = tooltip;
         }
 
         private void lblgateway_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_lblgateway") + txtgateway.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_lblgateway") + txtgateway.Text);
             lblgateway.ToolTip = tooltip;
         }
 
         private void txtgateway_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_lblgateway") + txtgateway.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_lblgateway") + txtgateway.Text);
             txtgateway.ToolTip = tooltip;
         }
 
         private void lbldns_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_lbldns") + txtdns.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_lbldns") + txtdns.Text);
             lbldns.ToolTip = tooltip;
         }
 
         private void txtdns_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip tooltip = ApplyBagroundTooptip(Global.rmLookup.GetString("tt_lbldns") + txtdns.Text);
+            ToolTip tooltip = ApplyBackgroundTooltip(Global.rmLookup.GetString("tt_lbldns") + txtdns.Text);
             txtdns.ToolTip = tooltip;
         }
 
         private void Btnhelp_MouseEnter(object sender, MouseEventArgs e)
         {
-            ToolTip toolTip = ApplyBagroundTooptip(Global.rmLookup.GetString("btnhelp"));
+            ToolTip toolTip = ApplyBackgroundTooltip(Global.rmLookup.GetString("btnhelp"));
             btnhelp.ToolTip = toolTip;
         }
         #endregion

@@ -662,23 +662,23 @@ namespace AMSTRAYUI {
       store_driverinfoto_dictionary();
 
       // The three fetch steps must run before the dictionary copy, which reads the values they
-      // store on driverobjelement.
+      // store on driverElement.
       log.Info(driverInfo);
     }
     private void store_driverinfoto_dictionary()
     {
-      driverInfo["AMSMaailboxDrv"] = driverobjelement.AMSMaailboxDrv;
-      driverInfo["AMSMaailboxDrvVersion"] = driverobjelement.AMSMaailboxDrvVersion;
-      driverInfo["BIOSdrv"] = driverobjelement.BIOSdrv;
-      driverInfo["BIOSdrvVersion"] = driverobjelement.BIOSdrvVersion;
-      driverInfo["AMDpspdrv"] = driverobjelement.AMDpspdrv;
-      driverInfo["AMDpspdrvVersion"] = driverobjelement.AMDpspdrvVersion;
-      driverInfo["WLANdrv"] = driverobjelement.WLANdrv;
-      driverInfo["WLANdrvVersion"] = driverobjelement.WLANdrvVersion;
-      driverInfo["LANLETRAGraphicsdrv"] = driverobjelement.LANLETRAGraphicsdrv;
-      driverInfo["LANLETRAGraphicsdrvVersion"] = driverobjelement.LANLETRAGraphicsdrvVersion;
-      driverInfo["S0i3drv"] = driverobjelement.S0i3drv;
-      driverInfo["S0i3version"] = driverobjelement.S0i3version;
+      driverInfo["AMSMailboxDrv"] = driverElement.AMSMailboxDrv;
+      driverInfo["AMSMailboxDrvVersion"] = driverElement.AMSMailboxDrvVersion;
+      driverInfo["BIOSdrv"] = driverElement.BIOSdrv;
+      driverInfo["BIOSdrvVersion"] = driverElement.BIOSdrvVersion;
+      driverInfo["AMDpspdrv"] = driverElement.AMDpspdrv;
+      driverInfo["AMDpspdrvVersion"] = driverElement.AMDpspdrvVersion;
+      driverInfo["WLANdrv"] = driverElement.WLANdrv;
+      driverInfo["WLANdrvVersion"] = driverElement.WLANdrvVersion;
+      driverInfo["LANLETRAGraphicsdrv"] = driverElement.LANLETRAGraphicsdrv;
+      driverInfo["LANLETRAGraphicsdrvVersion"] = driverElement.LANLETRAGraphicsdrvVersion;
+      driverInfo["S0i3drv"] = driverElement.S0i3drv;
+      driverInfo["S0i3version"] = driverElement.S0i3version;
     }
 
     // get the service status from service controller

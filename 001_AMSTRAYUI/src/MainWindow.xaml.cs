@@ -67,7 +67,7 @@ namespace AMSTRAYUI
         private volatile bool hasvalue_from_ams;
         private Dictionary<string, string> driverInfo = new Dictionary<string, string>();
         private Dictionary<string, string> driverfields = new Dictionary<string, string>();
-        private readonly DriverElement driverobjelement = new DriverElement();
+        private readonly DriverElement driverElement = new DriverElement();
         private Eventlogs eventlogs;
         private string KVMStatus = string.Empty;
         private string kvmCurrentStatus = string.Empty;
@@ -162,7 +162,7 @@ namespace AMSTRAYUI
             EnsureAutomationPropertiesForVisibleTree(root, new HashSet<string>(), new Dictionary<string, int>());
         }
 
-        private ToolTip ApplyBagroundTooptip(string text)
+        private ToolTip ApplyBackgroundTooltip(string text)
         {
             return new ToolTip { Content = text, Background = Background, Foreground = Foreground };
         }
@@ -684,12 +684,12 @@ namespace AMSTRAYUI
                     string manufacturer = (string)biosObject["Manufacturer"];
                     string biosName = (string)biosObject["Name"];
 
-                    // Log and update driverobjelement with BIOS information
-                    driverobjelement.BIOSdrv = string.IsNullOrEmpty(manufacturer) ? "[Unavailable]" : $"[{manufacturer}]";
-                    driverobjelement.BIOSdrvVersion = string.IsNullOrEmpty(biosName) ? "Unavailable" : biosName;
+                    // Log and update driverElement with BIOS information
+                    driverElement.BIOSdrv = string.IsNullOrEmpty(manufacturer) ? "[Unavailable]" : $"[{manufacturer}]";
+                    driverElement.BIOSdrvVersion = string.IsNullOrEmpty(biosName) ? "Unavailable" : biosName;
 
-                    log.Info($"BIOS name: {driverobjelement.BIOSdrv}");
-                    log.Info($"BIOS version: {driverobjelement.BIOSdrvVersion}");
+                    log.Info($"BIOS name: {driverElement.BIOSdrv}");
+                    log.Info($"BIOS version: {driverElement.BIOSdrvVersion}");
 
 
                     biosNameFetched = true;
@@ -698,11 +698,11 @@ namespace AMSTRAYUI
                 // Handle cases where BIOS information cannot be fetched
                 if (!biosNameFetched)
                 {
-                    driverobjelement.BIOSdrv = "[Unavailable]";
-                    driverobjelement.BIOSdrvVersion = "Unavailable";
+                    driverElement.BIOSdrv = "[Unavailable]";
+                    driverElement.BIOSdrvVersion = "Unavailable";
 
-                    log.Info($"BIOS name: {driverobjelement.BIOSdrv}");
-                    log.Info($"BIOS version: {driverobjelement.BIOSdrvVersion}");
+                    log.Info($"BIOS name: {driverElement.BIOSdrv}");
+                    log.Info($"BIOS version: {driverElement.BIOSdrvVersion}");
                 }
             }
         }
@@ -743,7 +743,7 @@ namespace AMSTRAYUI
                 {
                     if (!lanletraGraphicsFound)
                     {
-                        bool amdxpresume = false;
+                        bool driverMatched = false;
                         foreach (var kvp in driverVersionDictionary)
                         {
                             // This is a prefix match, so a DeviceName such as "LANLETRA Radeon(TM)
@@ -753,18 +753,18 @@ namespace AMSTRAYUI
                             {
                                 string driverNameWithPrefix = $"[{kvp.Key}]";
                                 string driverVersion = kvp.Value ?? "";
-                                driverobjelement.LANLETRAGraphicsdrv = driverNameWithPrefix;
-                                driverobjelement.LANLETRAGraphicsdrvVersion = driverVersion;
-                                log.Info($"LANLETRAGraphics driver name: {driverobjelement.LANLETRAGraphicsdrv}");
-                                log.Info($"LANLETRAGraphics driver version: {driverobjelement.LANLETRAGraphicsdrvVersion}");
+                                driverElement.LANLETRAGraphicsdrv = driverNameWithPrefix;
+                                driverElement.LANLETRAGraphicsdrvVersion = driverVersion;
+                                log.Info($"LANLETRAGraphics driver name: {driverElement.LANLETRAGraphicsdrv}");
+                                log.Info($"LANLETRAGraphics driver version: {driverElement.LANLETRAGraphicsdrvVersion}");
 
-                                amdxpresume = true;
+                                driverMatched = true;
                                 lanletraGraphicsFound = true;
                                 break;
                             }
                         }
 
-                        if (amdxpresume)
+                        if (driverMatched)
                         {
                             continue;
                         }
@@ -777,18 +777,18 @@ namespace AMSTRAYUI
                             {
                                 string driverNameWithPrefix = $"[{kvp.Key}]";
                                 string driverVersion = kvp.Value ?? "";
-                                driverobjelement.LANLETRAGraphicsdrv = driverNameWithPrefix;
-                                driverobjelement.LANLETRAGraphicsdrvVersion = driverVersion;
-                                log.Info($"LANLETRAGraphics driver name (Ryzen fallback): {driverobjelement.LANLETRAGraphicsdrv}");
-                                log.Info($"LANLETRAGraphics driver version (Ryzen fallback): {driverobjelement.LANLETRAGraphicsdrvVersion}");
+                                driverElement.LANLETRAGraphicsdrv = driverNameWithPrefix;
+                                driverElement.LANLETRAGraphicsdrvVersion = driverVersion;
+                                log.Info($"LANLETRAGraphics driver name (Ryzen fallback): {driverElement.LANLETRAGraphicsdrv}");
+                                log.Info($"LANLETRAGraphics driver version (Ryzen fallback): {driverElement.LANLETRAGraphicsdrvVersion}");
 
-                                amdxpresume = true;
+                                driverMatched = true;
                                 lanletraGraphicsFound = true;
                                 break;
                             }
                         }
 
-                        if (amdxpresume)
+                        if (driverMatched)
                         {
                             continue;
                         }
@@ -796,10 +796,10 @@ namespace AMSTRAYUI
                         // Nothing matched, so the graphics fields are set to Unavailable. The
                         // found flag stays false, so the next graphics name in the list gets its
                         // own attempt and may overwrite these values.
-                        driverobjelement.LANLETRAGraphicsdrv = "[Unavailable]";
-                        driverobjelement.LANLETRAGraphicsdrvVersion = "Unavailable";
-                        log.Info($"LANLETRAGraphics driver name: {driverobjelement.LANLETRAGraphicsdrv}");
-                        log.Info($"LANLETRAGraphics driver version: {driverobjelement.LANLETRAGraphicsdrvVersion}");
+                        driverElement.LANLETRAGraphicsdrv = "[Unavailable]";
+                        driverElement.LANLETRAGraphicsdrvVersion = "Unavailable";
+                        log.Info($"LANLETRAGraphics driver name: {driverElement.LANLETRAGraphicsdrv}");
+                        log.Info($"LANLETRAGraphics driver version: {driverElement.LANLETRAGraphicsdrvVersion}");
 
                         continue;
                     }
@@ -807,29 +807,29 @@ namespace AMSTRAYUI
 
                 if (driverName.StartsWith("LANLETRA PSP"))
                 {
-                    bool amdxpresume = false;
+                    bool driverMatched = false;
                     foreach (var kvp in driverVersionDictionary)
                     {
                         if (kvp.Key.StartsWith(driverName))
                         {
                             string driverNameWithPrefix = $"[{kvp.Key}]";
                             string driverVersion = kvp.Value ?? "";
-                            driverobjelement.AMDpspdrv = driverNameWithPrefix;
-                            driverobjelement.AMDpspdrvVersion = driverVersion;
-                            log.Info($"LANLETRA PSP driver name: {driverobjelement.AMDpspdrv}");
-                            log.Info($"LANLETRA PSP driver version: {driverobjelement.AMDpspdrvVersion}");
+                            driverElement.AMDpspdrv = driverNameWithPrefix;
+                            driverElement.AMDpspdrvVersion = driverVersion;
+                            log.Info($"LANLETRA PSP driver name: {driverElement.AMDpspdrv}");
+                            log.Info($"LANLETRA PSP driver version: {driverElement.AMDpspdrvVersion}");
 
-                            amdxpresume = true;
+                            driverMatched = true;
                             break;
                         }
                     }
 
-                    if (!amdxpresume)
+                    if (!driverMatched)
                     {
-                        driverobjelement.AMDpspdrv = "[Unavailable]";
-                        driverobjelement.AMDpspdrvVersion = "Unavailable";
-                        log.Info($"LANLETRA PSP driver name: {driverobjelement.AMDpspdrv}");
-                        log.Info($"LANLETRA PSP driver version: {driverobjelement.AMDpspdrvVersion}");
+                        driverElement.AMDpspdrv = "[Unavailable]";
+                        driverElement.AMDpspdrvVersion = "Unavailable";
+                        log.Info($"LANLETRA PSP driver name: {driverElement.AMDpspdrv}");
+                        log.Info($"LANLETRA PSP driver version: {driverElement.AMDpspdrvVersion}");
                     }
                 }
                 else if (!wifiFound && (driverName.IndexOf("Wi-Fi", StringComparison.OrdinalIgnoreCase) >= 0
@@ -839,17 +839,17 @@ namespace AMSTRAYUI
 
                     if (TryGetWlanDriverInfo(out string wlanDriverName, out string wlanDriverVersion))
                     {
-                        driverobjelement.WLANdrv = $"[{wlanDriverName}]";
-                        driverobjelement.WLANdrvVersion = wlanDriverVersion;
+                        driverElement.WLANdrv = $"[{wlanDriverName}]";
+                        driverElement.WLANdrvVersion = wlanDriverVersion;
                     }
                     else
                     {
-                        driverobjelement.WLANdrv = "[Unavailable]";
-                        driverobjelement.WLANdrvVersion = "Unavailable";
+                        driverElement.WLANdrv = "[Unavailable]";
+                        driverElement.WLANdrvVersion = "Unavailable";
                     }
 
-                    log.Info($"LANLETRA WLAN driver name: {driverobjelement.WLANdrv}");
-                    log.Info($"LANLETRA WLAN driver version: {driverobjelement.WLANdrvVersion}");
+                    log.Info($"LANLETRA WLAN driver name: {driverElement.WLANdrv}");
+                    log.Info($"LANLETRA WLAN driver version: {driverElement.WLANdrvVersion}");
                 }
                 else
                 {
@@ -862,20 +862,20 @@ namespace AMSTRAYUI
                         case "AMS-MailBoxDrv":
                             if (driverVersionDictionary.ContainsKey(driverName))
                             {
-                                string amsmaibxname = string.IsNullOrEmpty(driverVersion) ? "[Unavailable]" : $"[{driverName}]";
-                                driverobjelement.AMSMaailboxDrv = amsmaibxname;
-                                driverobjelement.AMSMaailboxDrvVersion = driverVersionText;
+                                string amsMailboxName = string.IsNullOrEmpty(driverVersion) ? "[Unavailable]" : $"[{driverName}]";
+                                driverElement.AMSMailboxDrv = amsMailboxName;
+                                driverElement.AMSMailboxDrvVersion = driverVersionText;
 
-                                log.Info($"LANLETRA AMSMaailbox driver name: {driverobjelement.AMSMaailboxDrv}");
-                                log.Info($"LANLETRA AMSMaailbox driver version: {driverobjelement.AMSMaailboxDrvVersion}");
+                                log.Info($"LANLETRA AMSMaailbox driver name: {driverElement.AMSMailboxDrv}");
+                                log.Info($"LANLETRA AMSMaailbox driver version: {driverElement.AMSMailboxDrvVersion}");
                             }
                             else
                             {
-                                driverobjelement.AMSMaailboxDrv = "[Unavailable]";
-                                driverobjelement.AMSMaailboxDrvVersion = "Unavailable";
+                                driverElement.AMSMailboxDrv = "[Unavailable]";
+                                driverElement.AMSMailboxDrvVersion = "Unavailable";
 
-                                log.Info($"LANLETRA AMSMaailbox driver name: {driverobjelement.AMSMaailboxDrv}");
-                                log.Info($"LANLETRA AMSMaailbox driver version: {driverobjelement.AMSMaailboxDrvVersion}");
+                                log.Info($"LANLETRA AMSMaailbox driver name: {driverElement.AMSMailboxDrv}");
+                                log.Info($"LANLETRA AMSMaailbox driver version: {driverElement.AMSMailboxDrvVersion}");
                             }
                             break;
                         default:
@@ -971,7 +971,7 @@ namespace AMSTRAYUI
                                             Path.Combine(Environment.SystemDirectory, "DriverStore", "FileRepository")
                                            };
 
-            bool filewitname = false;
+            bool driverFileFound = false;
 
             foreach (var s0i3fileName in s0i3fileNames)
             {
@@ -1008,15 +1008,15 @@ namespace AMSTRAYUI
                     // The flag is set before version reading. If GetVersionInfo throws, the
                     // Unavailable fallback below is not applied, and the fields keep any earlier
                     // values.
-                    filewitname = true;
+                    driverFileFound = true;
                     try
                     {
                         FileVersionInfo infoVersion = FileVersionInfo.GetVersionInfo(filePath);
-                        driverobjelement.S0i3drv = string.IsNullOrEmpty(infoVersion.ProductName) ? "[Unavailable]" : $"[{infoVersion.ProductName}]";
-                        driverobjelement.S0i3version = !string.IsNullOrEmpty(infoVersion.ProductVersion) ? infoVersion.ProductVersion ?? "" : "Unavailable";
+                        driverElement.S0i3drv = string.IsNullOrEmpty(infoVersion.ProductName) ? "[Unavailable]" : $"[{infoVersion.ProductName}]";
+                        driverElement.S0i3version = !string.IsNullOrEmpty(infoVersion.ProductVersion) ? infoVersion.ProductVersion ?? "" : "Unavailable";
 
-                        log.Info($"S0i3driver name :{driverobjelement.S0i3drv}");
-                        log.Info($"S0i3driver version :{driverobjelement.S0i3version}");
+                        log.Info($"S0i3driver name :{driverElement.S0i3drv}");
+                        log.Info($"S0i3driver version :{driverElement.S0i3version}");
                     }
                     catch (Exception ex)
                     {
@@ -1028,13 +1028,13 @@ namespace AMSTRAYUI
                     log.Info($"Driver file '{s0i3fileName}' not found or access denied in this path.");
                 }
             }
-            if (!filewitname)
+            if (!driverFileFound)
             {
-                driverobjelement.S0i3drv = "[Unavailable]";
-                driverobjelement.S0i3version = "Unavailable";
+                driverElement.S0i3drv = "[Unavailable]";
+                driverElement.S0i3version = "Unavailable";
 
-                log.Info($"S0i3driver name: {driverobjelement.S0i3drv}");
-                log.Info($"S0i3driver version: {driverobjelement.S0i3version}");
+                log.Info($"S0i3driver name: {driverElement.S0i3drv}");
+                log.Info($"S0i3driver version: {driverElement.S0i3version}");
             }
         }
 

@@ -13,20 +13,20 @@ namespace AMSSWUpgrade
         
         public static System.Diagnostics.TextWriterTraceListener LogListener;
         private static string FileName;
-        private static bool initialiazed = false;
+        private static bool initialized = false;
         #endregion
 
         #region Public Functions
         /*
          *Initiallize the Debug Log
          */
-        public static bool InitializeLog(Boolean ForceInitialze = false)
+        public static bool InitializeLog(Boolean forceInitialize = false)
         {
             Boolean success = true;
             try
             {
                 //don't initialize if laready done
-                if (!ForceInitialze && initialiazed)
+                if (!forceInitialize && initialized)
                 {
                     return success;
                 }
@@ -51,7 +51,7 @@ namespace AMSSWUpgrade
 
                 //Attach the listener
                 System.Diagnostics.Trace.Listeners.Add(LogListener);
-                initialiazed = true;
+                initialized = true;
             }
             catch (Exception e)
             {

@@ -197,7 +197,7 @@ namespace AMSSWUpgrade
                         }
 
                         Log.Info("updating " + infFile + " started");
-                        if (Runningcommand(infFile))
+                        if (InstallDriver(infFile))
                         {
                             Log.Info("Software upgrade completed");
                         }
@@ -247,7 +247,7 @@ namespace AMSSWUpgrade
         }
 
 
-        private bool Runningcommand(string file)
+        private bool InstallDriver(string file)
         {
             try
             {
