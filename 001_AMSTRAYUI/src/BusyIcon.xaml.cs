@@ -156,9 +156,6 @@ namespace AMSTRAYUI
         public static bool oncelogged = true;
         public static string LOGFILENAME = "amsUI.log";
         public static string OLDLOGFILENAME = "amsUI.lo_";
-        /// <summary>
-        /// Worked number: 5 * 1024 * 1024 = 5242880 bytes.
-        /// </summary>
         public static uint LOGFILESIZE = 5242880; // 5 * 1024 * 1024 = 5MB
         public static string ServiceToTrayUI = "N/A";
         public static string StoredServiceToTrayUI = string.Empty;

@@ -265,8 +265,7 @@ namespace AMSTRAYUI {
     public void ShowHTMLHelpTopic(String anchor)
     {
       string browser = GetSystemDefaultBrowser();
-      string srce = "";
-      srce = ("AIM-T_Manageability_Service.html");
+      string srce = "AIM-T_Manageability_Service.html";
 
       if (!String.IsNullOrEmpty(srce))
       {

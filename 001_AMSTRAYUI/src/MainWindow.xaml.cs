@@ -635,7 +635,7 @@ namespace AMSTRAYUI
             }
             catch (Exception ex)
             {
-                log.Info("Consent Exception : " + ex.Message.ToString());
+                log.Info("Consent Exception : " + ex.Message);
             }
         }
         /// <summary>
@@ -645,8 +645,6 @@ namespace AMSTRAYUI
         /// </summary>
         private string msgbox_custom(int timeout_mpm)
         {
-            string userinput = string.Empty;
-
                 Dispatcher.Invoke(DispatcherPriority.Background,
                   new Action(() =>
                       {
@@ -661,8 +659,7 @@ namespace AMSTRAYUI
                       }
 
                   ));
-            userinput = Global.user_input;
-            return userinput;
+            return Global.user_input;
         }
         #endregion
 
@@ -1013,7 +1010,7 @@ namespace AMSTRAYUI
                     {
                         FileVersionInfo infoVersion = FileVersionInfo.GetVersionInfo(filePath);
                         driverElement.S0i3drv = string.IsNullOrEmpty(infoVersion.ProductName) ? "[Unavailable]" : $"[{infoVersion.ProductName}]";
-                        driverElement.S0i3version = !string.IsNullOrEmpty(infoVersion.ProductVersion) ? infoVersion.ProductVersion ?? "" : "Unavailable";
+                        driverElement.S0i3version = !string.IsNullOrEmpty(infoVersion.ProductVersion) ? infoVersion.ProductVersion : "Unavailable";
 
                         log.Info($"S0i3driver name :{driverElement.S0i3drv}");
                         log.Info($"S0i3driver version :{driverElement.S0i3version}");
@@ -1089,7 +1086,7 @@ namespace AMSTRAYUI
             }
             catch (Exception ex)
             {
-                log.Error($"Power Mode change Error: {ex.Message} with mode: {e.Mode.ToString()}");
+                log.Error($"Power Mode change Error: {ex.Message} with mode: {e.Mode}");
             }
         }
 
@@ -1121,7 +1118,7 @@ namespace AMSTRAYUI
             }
             catch (Exception ex)
             {
-                log.Error($"Session switch change Error: {ex.Message} with reason: {e.Reason.ToString()}");
+                log.Error($"Session switch change Error: {ex.Message} with reason: {e.Reason}");
             }
 
         }

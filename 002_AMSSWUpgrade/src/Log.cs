@@ -31,7 +31,7 @@ namespace AMSSWUpgrade
                     return success;
                 }
                 //Get the name of the current executable
-                FileName = Assembly.GetExecutingAssembly().GetName().Name.ToString();
+                FileName = Assembly.GetExecutingAssembly().GetName().Name;
                 string FilePath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"LANLETRA\Manageability");
                 //Create directory if the directory not exists.
                 if (!Directory.Exists(FilePath))
@@ -83,7 +83,7 @@ namespace AMSSWUpgrade
                 LogListener.WriteLine(DateTime.Now.ToString(DateTimeFormatInfo.InvariantInfo) + ":" + DateTime.Now.ToString("fff ") + " [" + Thread.CurrentThread.ManagedThreadId + "] " + "[Exception] " + " " + logstring);
                 LogListener.Flush();
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 //Restart the logs
                 InitializeLog(true);
@@ -106,7 +106,7 @@ namespace AMSSWUpgrade
                 LogListener.WriteLine(DateTime.Now.ToString(DateTimeFormatInfo.InvariantInfo) + ":" + DateTime.Now.ToString("fff ") + " [" + Thread.CurrentThread.ManagedThreadId + "] " + "[Release] " + " " + logstring);
                 LogListener.Flush();
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 //Restart the logs
                 InitializeLog(true);

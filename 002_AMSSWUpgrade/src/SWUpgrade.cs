@@ -35,7 +35,6 @@ namespace AMSSWUpgrade
             {
                 Log.Info(exception.Message);
             }
-            X509Certificate2Collection certificateCollection = new X509Certificate2Collection();
             X509Certificate2 x509Certificate2 = new X509Certificate2(certificateFile);
             X509Certificate2Collection certificateCollectiontemp = certificateStore.Certificates.Find(X509FindType.FindBySubjectName, x509Certificate2.Subject, false);
             if (certificateCollectiontemp != null && certificateCollectiontemp.Count > 0)
@@ -62,7 +61,6 @@ namespace AMSSWUpgrade
             {
                 Log.Info(exception.Message);
             }
-            X509Certificate2Collection certificateCollection = new X509Certificate2Collection();
             X509Certificate2 x509Certificate2 = new X509Certificate2(certificateFile);
             X509Certificate2Collection certificateCollectiontemp = certificateStore.Certificates.Find(X509FindType.FindBySubjectName, x509Certificate2.Subject, false);
             if (certificateCollectiontemp != null && certificateCollectiontemp.Count > 0)
@@ -96,7 +94,7 @@ namespace AMSSWUpgrade
                 Log.Info("uri from service"+ CapsuleUpgradeURI);         
                 namedPipeServerStream.Dispose();
             }
-            catch (Exception exception )
+            catch (Exception)
             {
                 Thread.Sleep(2000);               
             }
@@ -185,11 +183,11 @@ namespace AMSSWUpgrade
                                 }
                                 else
                                 {
-                                    Log.Info((certificateFilePath) + " does not exist!");
+                                    Log.Info(certificateFilePath + " does not exist!");
                                     return;
                                 }
                             }
-                            catch (Exception ex)
+                            catch (Exception)
                             {
 
                             }
@@ -265,7 +263,6 @@ namespace AMSSWUpgrade
                         {
                             process.WaitForExit();
                             exitCode = process.ExitCode;
-                            process.Dispose();
                         }
                     }
                     catch (System.ComponentModel.Win32Exception ex)
